@@ -55,7 +55,7 @@ namespace Torrimex.Navsuite.SharedUI.RangeBearing
 			set
 			{
 				_Pivot = value;
-				_History = null;
+				ResetHistory();
 				Redraw();
 			}
 		}
@@ -229,7 +229,7 @@ namespace Torrimex.Navsuite.SharedUI.RangeBearing
 		{
 			GlobePoint pos = SharedModuleManager.VoyageHandler.Position;
 			_Rubberband = new GlobeLine(pos,pos);
-			_History = null;
+			ResetHistory();
 			_Moving = false;
 			_FirstPointSet = false;
 

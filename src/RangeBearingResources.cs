@@ -71,19 +71,11 @@ namespace Torrimex.Navsuite.SharedUI.RangeBearing
 			// One brush is created, so only value 0 is a valid index for GetSharedBrush.
 			int[] brushEnumeratorList = { 116 };
 			_BrushSet = new BrushSet(brushEnumeratorList);
-			_BrushSet.CreateBrushes();
 
 			// Pen order matches the enum values 0 to 3: text, line, path line, range circle.
 			int[] penEnumeratorList = { 112, 113, 114, 117 };
 			_PenSet = new PenSet (penEnumeratorList );
-			_PenSet.CreatePens();
-			// Text, line and path pens are widened to 2; the range circle pen keeps the width it
-			// was created with.
-			_PenSet[0].Width = 2;
-			_PenSet[1].Width = 2;
-			_PenSet[2].Width = 2;
-			// The path pen is dashed so earlier legs look different from the live line.
-			_PenSet[2].DashStyle = System.Drawing.Drawing2D.DashStyle.Dash;
+			SetPalette();
 		}
 
 		#endregion //Constructors, destructors and clone methods
@@ -115,10 +107,15 @@ namespace Torrimex.Navsuite.SharedUI.RangeBearing
 		/// </summary>
 		public void SetPalette()
 		{
-			// Widths and the dash style are set only in the constructor; any reset of them by
-			// CreatePens is not repeated here.
 			_PenSet.CreatePens();
 			_BrushSet.CreateBrushes();
+			// Text, line and path pens are widened to 2; the range circle pen keeps the width it
+			// was created with.
+			_PenSet[0].Width = 2;
+			_PenSet[1].Width = 2;
+			_PenSet[2].Width = 2;
+			// The path pen is dashed so earlier legs look different from the live line.
+			_PenSet[2].DashStyle = System.Drawing.Drawing2D.DashStyle.Dash;
 		}//SetPalette
 
 
