@@ -93,7 +93,6 @@ namespace Torrimex.Navsuite.UICanvas
 		double CosLat { get { return Math.Cos(_Centre.Lat * Math.PI / 180); } }
 
 		public void AddShape(IShape shape) { _Shapes.Add(shape); }
-
 		public void AddHandler(InteractionHandler handler) { handler.Canvas = this; _Handlers.Add(handler); }
 		public void Redraw() { Invalidate(); }
 		public void SetCursor(Cursor cursor) { Cursor = cursor; }
