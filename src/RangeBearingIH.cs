@@ -136,6 +136,8 @@ namespace Torrimex.Navsuite.SharedUI.RangeBearing
 
 		public override bool MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
+			if (e.Button != System.Windows.Forms.MouseButtons.Left)
+				return false;
 			Canvas.SetCursor(CursorManager.Instance.ViewCursor);
 			Point p = new Point(e.X, e.Y);
 			GlobePoint g = Snap(p);

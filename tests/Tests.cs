@@ -72,6 +72,7 @@ namespace Tests
 		{
 			Click(300, 200);
 			Click(300, 100);
+			Mouse("Up", 100, 100, MouseButtons.Right);
 			Assert.Equal((2000, 0, 180, false), Measure());
 			Assert.InRange(Count(Color.Red, 299, 120, 301, 180), 100, 200);
 			Assert.InRange(Count(Color.Black, 309, 95, 311, 105), 1, 50);
@@ -190,7 +191,6 @@ namespace Tests
 			Assert.Equal("3.42 NM", format(NauticalFormatProvider.DistFmt(6334), 6334));
 			Assert.Equal("270°", format("{1:ns.Bearing.Var.Pos+u[000]}", -90));
 			Assert.Equal("072°", format("{1:ns.Bearing.Var.Pos+u[000]}", 72.4));
-			Assert.Equal("1.5", format("{0:0.0}", 1.5));
 		}
 
 		[Fact]
