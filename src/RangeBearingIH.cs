@@ -322,9 +322,7 @@ namespace Torrimex.Navsuite.SharedUI.RangeBearing
 			// the clipped part.
 			if (clip.Clip2D(ref p1, ref p2))
 			{
-				// The shift by one is evaluated after the addition, so this halves the sum of the
-				// two coordinates.
-				Point p = new Point(p1.X + p2.X >> 1, p1.Y + p2.Y >> 1);
+				Point p = new Point((p1.X + p2.X) / 2, (p1.Y + p2.Y) / 2);
 				g.Graphics.DrawString(s, g.Font, g.Brush, p.X, p.Y);
 			}
 		}
