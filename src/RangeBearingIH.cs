@@ -100,8 +100,7 @@ namespace Torrimex.Navsuite.SharedUI.RangeBearing
 				}
 				else
 				{
-					bool hit = Canvas.InCircle(_Rubberband.Position2, TouchRadius, p);
-					if (hit)
+					if (Canvas.InCircle(_Rubberband.Position2, TouchRadius, p))
 					{
 						// Clicking near the current end node continues the path from there, so the
 						// next leg starts where the last one ended.
@@ -359,8 +358,7 @@ namespace Torrimex.Navsuite.SharedUI.RangeBearing
 			for (int i = 1; i < history.Count; i++)
 			{
 				GlobePoint p2 = (GlobePoint) history[i];
-				GlobeLine line = new GlobeLine(p1, p2);
-				line.Draw(g);
+				new GlobeLine(p1, p2).Draw(g);
 				p1 = p2;
 			}
 		}
